@@ -122,7 +122,7 @@ namespace mdiconv
                     var curName = Path.GetFileNameWithoutExtension(outFileName) + " " + (p + 1).ToString("D3") + Path.GetExtension(outFileName);
                     wait.Status = "Saving " + curName + "...";
 
-                    var curFile = Path.GetDirectoryName(outFileName) + "\\" + curName;
+                    var curFile = Path.Combine(Path.GetDirectoryName(outFileName), curName);
 
                     docView.SelectAll(p);
 
@@ -228,7 +228,9 @@ namespace mdiconv
                         var gfx = PdfSharp.Drawing.XGraphics.FromPdfPage(ppage);
 
                         var img = System.Drawing.Image.FromHbitmap((IntPtr)pic.Handle, (IntPtr)pic.hPal);
-                        var ximg = PdfSharp.Drawing.XImage.FromGdiPlusImage(img);
+                        var png = new MemoryStream();
+                        img.Save(png, ImageFormat.Png);
+                        var ximg = PdfSharp.Drawing.XImage.FromStream(png);
                         // The PDF page is sized to the image in points, so each page exactly fits
                         // the image drawn at 0,0.
                         ppage.Width = ximg.PointWidth;
@@ -316,7 +318,7 @@ namespace mdiconv
 
                 if (!Directory.Exists(tmpDir))
                     Directory.CreateDirectory(tmpDir);
-                newDoc.SaveAs(tmpDir + "\\" + Path.GetRandomFileName(), MODI.MiFILE_FORMAT.miFILE_FORMAT_DEFAULTVALUE, MODI.MiCOMP_LEVEL.miCOMP_LEVEL_MEDIUM);
+                newDoc.SaveAs(Path.Combine(tmpDir, Path.GetRandomFileName()), MODI.MiFILE_FORMAT.miFILE_FORMAT_DEFAULTVALUE, MODI.MiCOMP_LEVEL.miCOMP_LEVEL_MEDIUM);
                 newDoc.Close(false);
                 if (closeForm) wait.CloseSafe();
             }
