@@ -122,6 +122,7 @@ namespace MODI
                     tiff.SetField(TiffTag.SAMPLESPERPIXEL, 3);
                     tiff.SetField(TiffTag.BITSPERSAMPLE, 8);
                     tiff.SetField(TiffTag.PHOTOMETRIC, Photometric.RGB);
+                    tiff.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
                     tiff.SetField(TiffTag.COMPRESSION, Compression.LZW);
                     if (page.Text != null)
                         tiff.SetField(TiffTag.IMAGEDESCRIPTION, page.Text);

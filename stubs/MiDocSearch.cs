@@ -53,7 +53,7 @@ namespace MODI
                 while (i < pattern.Length && at + i < words.Length
                     && string.Equals(words[at + i], pattern[i], StringComparison.OrdinalIgnoreCase))
                     i++;
-                if (i == pattern.Length)
+                if (i > 0 && i == pattern.Length)
                 {
                     result = new Match();
                     return;

@@ -36,6 +36,7 @@ namespace mdiconv
             page.DropDownItems.Add("Rotate &right", null, (s, e) => Rotate(90));
             page.DropDownItems.Add("Recognize &text", null, (s, e) => Run(wait => handler.DoOCRAsync(wait)));
             var menu = new MenuStrip();
+            findBox.TextBox.MinimumSize = new System.Drawing.Size(150, 0);
             menu.Items.AddRange(new ToolStripItem[] { file, page, findBox });
             menu.Items.Add("Find &next", null, (s, e) => Find(false));
             menu.Items.Add("Find pre&vious", null, (s, e) => Find(true));
@@ -73,12 +74,15 @@ namespace mdiconv
 
         private void SaveClick(object sender, EventArgs e)
         {
+            if (!handler.IsOpen)
+                return;
+
             var dialog = new SaveFileDialog
             {
                 Filter = "PDF (*.pdf)|*.pdf|Text (*.txt)|*.txt|MODI document (*.mdi)|*.mdi|TIFF (*.tif)|*.tif|"
                     + "PNG images (*.png)|*.png|JPEG images (*.jpg)|*.jpg|BMP images (*.bmp)|*.bmp"
             };
-            if (!handler.IsOpen || dialog.ShowDialog(this) != DialogResult.OK)
+            if (dialog.ShowDialog(this) != DialogResult.OK)
                 return;
 
             var pages = thumbs.SelectedIndices.Count > 0
@@ -108,12 +112,15 @@ namespace mdiconv
 
         private void PrintClick(object sender, EventArgs e)
         {
+            if (!handler.IsOpen)
+                return;
+
             var dialog = new PrintDialog { AllowSomePages = true, AllowCurrentPage = true };
             dialog.PrinterSettings.MinimumPage = 1;
             dialog.PrinterSettings.MaximumPage = handler.LastPage;
             dialog.PrinterSettings.FromPage = 1;
             dialog.PrinterSettings.ToPage = handler.LastPage;
-            if (handler.IsOpen && dialog.ShowDialog(this) == DialogResult.OK)
+            if (dialog.ShowDialog(this) == DialogResult.OK)
                 handler.Print(dialog.PrinterSettings, view.PageNum);
         }
 
