@@ -52,12 +52,6 @@ namespace MODI
         internal Bitmap Bitmap;
         internal string Text;
 
-        public ImageClass(Bitmap bitmap, string text)
-        {
-            Bitmap = bitmap;
-            Text = text;
-        }
-
         public Layout Layout
         {
             get { return new Layout { Text = Text ?? throw new InvalidOperationException("The page has not been recognized.") }; }
@@ -99,7 +93,7 @@ namespace MODI
                     string text = null;
                     if (Array.IndexOf(tiff.PropertyIdList, 0x010E) >= 0)
                         text = System.Text.Encoding.UTF8.GetString(tiff.GetPropertyItem(0x010E).Value).TrimEnd('\0');
-                    Images.Add(new ImageClass(new Bitmap(tiff), text));
+                    Images.Add(new ImageClass { Bitmap = new Bitmap(tiff), Text = text });
                 }
             }
             this.path = path;

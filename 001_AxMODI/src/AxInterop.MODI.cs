@@ -5,7 +5,6 @@ namespace AxMODI
     using System.Windows.Forms;
     
     
-    [System.ComponentModel.DesignTimeVisibleAttribute(true)]
     public class AxMiDocView : System.Windows.Forms.Control
     {
         private MODI.MiDocView ocx;
