@@ -45,8 +45,9 @@ namespace MODI
             if (left < 0)
                 left = words.Length;
             result = null;
-            while (left-- > 0)
+            while (left > 0)
             {
+                left--;
                 int at = (position % words.Length + words.Length) % words.Length;
                 position = at + step;
                 int i = 0;

@@ -31,7 +31,6 @@ namespace MODI
 
         public MiDocView()
         {
-            DoubleBuffered = true;
             ResizeRedraw = true;
         }
 
