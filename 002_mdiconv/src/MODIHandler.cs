@@ -68,6 +68,7 @@ namespace mdiconv
                 return true;
             }
 
+            newDoc.Close(false);
             return false;
         }
 
@@ -139,6 +140,7 @@ namespace mdiconv
                     {
                         var img = System.Drawing.Image.FromHbitmap((IntPtr)pic.Handle, (IntPtr)pic.hPal);
                         img.Save(curFile, format);
+                        img.Dispose();
                     }
                 }
 
@@ -225,18 +227,20 @@ namespace mdiconv
                     if (pic != null)
                     {
                         var ppage = pdocument.AddPage();
-                        var gfx = PdfSharp.Drawing.XGraphics.FromPdfPage(ppage);
 
                         var img = System.Drawing.Image.FromHbitmap((IntPtr)pic.Handle, (IntPtr)pic.hPal);
                         var png = new MemoryStream();
                         img.Save(png, ImageFormat.Png);
+                        img.Dispose();
                         var ximg = PdfSharp.Drawing.XImage.FromStream(png);
                         // The PDF page is sized to the image in points, so each page exactly fits
                         // the image drawn at 0,0.
                         ppage.Width = ximg.PointWidth;
                         ppage.Height = ximg.PointHeight;
+                        var gfx = PdfSharp.Drawing.XGraphics.FromPdfPage(ppage);
 
                         gfx.DrawImage(ximg, 0, 0);
+                        ximg.Dispose();
                     }
                 }
 
